@@ -736,7 +736,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			return true;
 		}
 
-		void IDisposable.Dispose()
+		public void Dispose()
 		{
 			try
 			{

@@ -459,7 +459,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     rdCol = new RapidDataInfoCollection(0);
 
                     // get all modules
-                    ScopeInfo[] modinfo = _scopeBrowser.GetModules(_curScope);
+                    ScopeInfoCollection modinfo = _scopeBrowser.GetModules(_curScope);
                     foreach (ScopeInfo module in modinfo)
                     {
                         RapidDataInfoCollection coll = new RapidDataInfoCollection();

@@ -1,0 +1,163 @@
+// Stand-in for the pendant's controls (host, Tps.Windows.Forms): plain Windows Forms underneath.
+using System;
+using System.Collections;
+using System.Drawing;
+using WinForms = System.Windows.Forms;
+
+namespace DRAVEVIO.Robotics.Tps.Windows.Forms
+{
+	/// <summary>
+	/// Base of the pendant's user controls.
+	/// </summary>
+	public class TpsControl : WinForms.UserControl
+	{
+	}
+
+	public class TpsLabel : WinForms.Label
+	{
+	}
+
+	public class Button : WinForms.Button
+	{
+	}
+
+	public class ComboBox : WinForms.ComboBox
+	{
+		public ComboBox()
+		{
+			DropDownStyle = WinForms.ComboBoxStyle.DropDownList;
+		}
+	}
+
+	/// <summary>
+	/// The pendant's fonts.
+	/// </summary>
+	public static class TpsFont
+	{
+		public static readonly Font Font10 = new Font(FontFamily.GenericSansSerif, 8f);
+		public static readonly Font Font10b = new Font(FontFamily.GenericSansSerif, 8f, FontStyle.Bold);
+		public static readonly Font Font11 = new Font(FontFamily.GenericSansSerif, 9f);
+		public static readonly Font Font12b = new Font(FontFamily.GenericSansSerif, 9f, FontStyle.Bold);
+	}
+
+	public class ListViewItem : WinForms.ListViewItem
+	{
+		public ListViewItem(string text) : base(text)
+		{
+		}
+	}
+
+	public class ColumnHeader : WinForms.ColumnHeader
+	{
+	}
+
+	/// <summary>
+	/// The columns of a ListView, as the pendant's ColumnHeaders.
+	/// </summary>
+	public class ColumnHeaderCollection : IEnumerable
+	{
+		private readonly WinForms.ListView.ColumnHeaderCollection _columns;
+
+		internal ColumnHeaderCollection(WinForms.ListView.ColumnHeaderCollection columns)
+		{
+			_columns = columns;
+		}
+
+		public ColumnHeader this[int index]
+		{
+			get { return (ColumnHeader)_columns[index]; }
+		}
+
+		public int Count
+		{
+			get { return _columns.Count; }
+		}
+
+		public ColumnHeader Add(string text, int width, WinForms.HorizontalAlignment align)
+		{
+			ColumnHeader ch = new ColumnHeader();
+			ch.Text = text;
+			ch.Width = width;
+			ch.TextAlign = align;
+			_columns.Add(ch);
+			return ch;
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			return _columns.GetEnumerator();
+		}
+	}
+
+	/// <summary>
+	/// The pendant's list: a tap on an item activates it.
+	/// </summary>
+	public class ListView : WinForms.ListView
+	{
+		private readonly DRAVEVIO.Robotics.Tps.Windows.Forms.ColumnHeaderCollection _columns;
+
+		/// <summary>Raised when the visible part of the list changes.</summary>
+		public event EventHandler ScopeChange;
+
+		public ListView()
+		{
+			_columns = new DRAVEVIO.Robotics.Tps.Windows.Forms.ColumnHeaderCollection(base.Columns);
+			FullRowSelect = true;
+			HideSelection = false;
+			MultiSelect = false;
+			foreach (WinForms.Control c in Controls)
+			{
+				WinForms.ScrollBar bar = c as WinForms.ScrollBar;
+				if (bar != null)
+				{
+					bar.ValueChanged += delegate { ScopeChange?.Invoke(this, EventArgs.Empty); };
+				}
+			}
+		}
+
+		public new DRAVEVIO.Robotics.Tps.Windows.Forms.ColumnHeaderCollection Columns
+		{
+			get { return _columns; }
+		}
+
+		public int ItemHeigth { get; set; }
+		public bool ShowNumberOfItems { get; set; }
+		public bool ShowSelection { get; set; }
+		public bool SelectionEnabledOverScrollbuttons { get; set; }
+
+		public ListViewItem SelectedItem
+		{
+			get { return SelectedItems.Count > 0 ? (ListViewItem)SelectedItems[0] : null; }
+		}
+
+		public int SelectedIndex
+		{
+			set
+			{
+				SelectedItems.Clear();
+				Items[value].Selected = true;
+				Items[value].Focused = true;
+			}
+		}
+
+		protected override void OnClick(EventArgs e)
+		{
+			base.OnClick(e);
+			if (SelectedItems.Count > 0)
+			{
+				base.OnItemActivate(e);
+			}
+		}
+
+		protected override void OnItemActivate(EventArgs e)
+		{
+			// a tap activates (see OnClick), a double tap is two taps
+		}
+
+		protected override void OnMouseWheel(WinForms.MouseEventArgs e)
+		{
+			base.OnMouseWheel(e);
+			ScopeChange?.Invoke(this, EventArgs.Empty);
+		}
+	}
+}
