@@ -21,6 +21,7 @@ namespace DRAVEVIO.Robotics.Pendant
 	public class PendantForm : Form, ITafSite
 	{
 		private FileSystemWatcher _settingsWatch;
+		private DateTime _settingsTime;
 
 		public PendantForm()
 		{
@@ -48,8 +49,24 @@ namespace DRAVEVIO.Robotics.Pendant
 			Activated += delegate { ((ITacActivation)View).Activate(); };
 			Deactivate += delegate { ((ITacActivation)View).Deactivate(); };
 			_settingsWatch = new FileSystemWatcher(Path.GetDirectoryName(TpsFPSystemSettings.FileName), Path.GetFileName(TpsFPSystemSettings.FileName));
-			_settingsWatch.Changed += delegate { TafReflector.Publish("XML_FILE_CHANGED"); };
+			_settingsTime = File.GetLastWriteTimeUtc(TpsFPSystemSettings.FileName);
+			_settingsWatch.Changed += _onSettingsChanged;
 			_settingsWatch.EnableRaisingEvents = true;
+		}
+
+		/// <summary>Publishes XML_FILE_CHANGED once a change of the settings file.</summary>
+		private void _onSettingsChanged(object sender, FileSystemEventArgs e)
+		{
+			lock (_settingsWatch)
+			{
+				DateTime time = File.GetLastWriteTimeUtc(TpsFPSystemSettings.FileName);
+				if (time == _settingsTime)
+				{
+					return;
+				}
+				_settingsTime = time;
+			}
+			TafReflector.Publish("XML_FILE_CHANGED");
 		}
 
 		void ITafSite.GetContainerContext(object control, out TacContainerContext context)

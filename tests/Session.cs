@@ -110,19 +110,20 @@ namespace Tests
 			Pump();
 		}
 
-		public MenuItem MenuItem(string barName, params string[] path)
+		public Menu MenuItem(string barName, params string[] path)
 		{
 			Menu menu = Find<CommandBar>(barName).Menu;
 			foreach (string text in path)
 			{
 				menu = menu.MenuItems.Cast<MenuItem>().First(m => m.Text == text);
 			}
-			return (MenuItem)menu;
+			return menu;
 		}
 
-		public void Click(string buttonName)
+		/// <summary>Presses the button of the given name, or text, on the screen.</summary>
+		public void Click(string button)
 		{
-			Find<Button>(buttonName).PerformClick();
+			All(Form).OfType<Button>().First(b => (b.Name == button || b.Text == button) && b.Visible).PerformClick();
 			Pump();
 		}
 
