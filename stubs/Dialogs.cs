@@ -95,6 +95,11 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 	/// </summary>
 	public class GTPUMessageBox : WinForms.Form
 	{
+		protected override bool ShowWithoutActivation
+		{
+			get { return true; }
+		}
+
 		private GTPUMessageBox(string text, string caption, string[] buttons, MessageBoxEventHandler handler)
 		{
 			Text = caption;

@@ -98,9 +98,10 @@ namespace Tests
 				Assert.Equal(new[] { "3", "<Array>" }, s.Column(Instances, 1));
 				Assert.Equal(new[] { "MainModule", "MainModule" }, s.Column(Instances, 2));
 				Assert.Equal(new[] { "Local", "Task" }, s.Column(Instances, 3));
-				s.Write("T_ROB1/MainModule.mod", "");
+				new DRAVEVIO.Robotics.Dcl.Rapid.RapidData(DRAVEVIO.Robotics.Dcl.Rapid.RapidDataInfo.CreateFromUrl("RAPID/T_ROB1/MainModule/counter"))
+					.Write("8", DRAVEVIO.Robotics.Dcl.Rapid.RapidData.ValueType.Current);
 				s.Command(InsBar, "Refresh");
-				Assert.Equal("3", s.Column(Instances, 1)[0]);
+				Assert.Equal("8", s.Column(Instances, 1)[0]);
 				s.Command(InsBar, "View Data Types");
 				Assert.Equal("Program Data - Used data types", s.View.Text);
 			}
