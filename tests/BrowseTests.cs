@@ -59,7 +59,8 @@ namespace Tests
 		[Fact]
 		public void ChangeScopeFollowsTheScopeList()
 		{
-			using (Session s = new Session())
+			string lib = Session.Lib.Replace("ENDMODULE", "  LOCAL VAR num libLocal := 1;\nENDMODULE");
+			using (Session s = new Session("T_ROB1/MainModule.mod", Session.Main, "T_ROB1/Lib.sys", lib, "T_ROB2/Other.mod", Session.Other))
 			{
 				s.Tap(Types, "num");
 				s.Click("PrgDataScpListBtn");
