@@ -95,6 +95,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 	public class ListView : WinForms.ListView
 	{
 		private readonly DRAVEVIO.Robotics.Tps.Windows.Forms.ColumnHeaderCollection _columns;
+		private readonly WinForms.Timer _scopeTimer = new WinForms.Timer();
+		private int _top = -1;
 
 		/// <summary>Raised when the visible part of the list changes.</summary>
 		public event EventHandler ScopeChange;
@@ -105,14 +107,27 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			FullRowSelect = true;
 			HideSelection = false;
 			MultiSelect = false;
-			foreach (WinForms.Control c in Controls)
+			// the visible part changes with the top item, however the list was scrolled
+			_scopeTimer.Interval = 200;
+			_scopeTimer.Tick += delegate
 			{
-				WinForms.ScrollBar bar = c as WinForms.ScrollBar;
-				if (bar != null)
+				int top = View != WinForms.View.Details || TopItem == null ? -1 : TopItem.Index;
+				if (top != _top)
 				{
-					bar.ValueChanged += delegate { ScopeChange?.Invoke(this, EventArgs.Empty); };
+					_top = top;
+					ScopeChange?.Invoke(this, EventArgs.Empty);
 				}
+			};
+			_scopeTimer.Start();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				_scopeTimer.Dispose();
 			}
+			base.Dispose(disposing);
 		}
 
 		public new DRAVEVIO.Robotics.Tps.Windows.Forms.ColumnHeaderCollection Columns
@@ -120,7 +135,17 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			get { return _columns; }
 		}
 
-		public int ItemHeigth { get; set; }
+		/// <summary>The height of a row.</summary>
+		public int ItemHeigth
+		{
+			get { return SmallImageList == null ? 0 : SmallImageList.ImageSize.Height; }
+			set
+			{
+				SmallImageList = new WinForms.ImageList();
+				SmallImageList.ImageSize = new Size(1, value);
+			}
+		}
+
 		public bool ShowNumberOfItems { get; set; }
 		public bool ShowSelection { get; set; }
 		public bool SelectionEnabledOverScrollbuttons { get; set; }
@@ -154,10 +179,5 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			// a tap activates (see OnClick), a double tap is two taps
 		}
 
-		protected override void OnMouseWheel(WinForms.MouseEventArgs e)
-		{
-			base.OnMouseWheel(e);
-			ScopeChange?.Invoke(this, EventArgs.Empty);
-		}
 	}
 }

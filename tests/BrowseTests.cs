@@ -109,6 +109,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ScrollingLoadsTheValuesThatComeIntoView()
+		{
+			string decls = string.Concat(Enumerable.Range(10, 20).Select(i => "VAR num n" + i + " := " + i + ";\n"));
+			using (Session s = new Session("T_ROB1/M.mod", "MODULE M\n" + decls + "ENDMODULE\n"))
+			{
+				s.Tap(Types, "num");
+				Assert.Equal("", s.Column(Instances, 1)[19]);
+				s.Find<DRAVEVIO.Robotics.Tps.Windows.Forms.ListView>(Instances).EnsureVisible(19);
+				Session.Pump(() => s.Column(Instances, 1)[19] != "");
+				Assert.Equal("29", s.Column(Instances, 1)[19]);
+			}
+		}
+
+		[Fact]
 		public void ManyInstancesAskForAFilterFirst()
 		{
 			string decls = string.Concat(Enumerable.Range(1, 501).Select(i => "VAR num n" + i + ";\n"));
