@@ -2,6 +2,7 @@
 // the modeless message box and the on-screen keyboard (AlphaPad).
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Drawing;
 using System.Text.RegularExpressions;
 using WinForms = System.Windows.Forms;
@@ -139,12 +140,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
 		public static void Show(WinForms.Control parent, MessageBoxEventHandler handler, string text, string caption, WinForms.MessageBoxIcon icon, WinForms.MessageBoxButtons buttons)
 		{
-			string[] texts = new string[0];
-			foreach (Match m in Regex.Matches(buttons.ToString(), "OK|[A-Z][a-z]+"))
-			{
-				Array.Resize(ref texts, texts.Length + 1);
-				texts[texts.Length - 1] = m.Value;
-			}
+			string[] texts = Regex.Matches(buttons.ToString(), "OK|[A-Z][a-z]+").Cast<Match>().Select(m => m.Value).ToArray();
 			Show(parent, handler, text, caption, icon, texts);
 		}
 

@@ -245,7 +245,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			{
 				MenuItem mi = _menu.MenuItems[i];
 				Rectangle r = _bounds(i);
-				if (r.Contains(e.Location) && mi.Enabled && mi.Text != string.Empty || r.Contains(e.Location) && mi.Enabled && mi.Image != null)
+				if (r.Contains(e.Location) && mi.Enabled && (mi.Text != string.Empty || mi.Image != null))
 				{
 					if (mi.MenuItems.Count > 0)
 					{

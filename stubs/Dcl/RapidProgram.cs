@@ -302,9 +302,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		internal static object Parse(string text)
 		{
 			int i = 0;
-			object value = _parse(text ?? string.Empty, ref i);
-			_skipBlanks(text ?? string.Empty, ref i);
-			return i == (text ?? string.Empty).Length ? value : null;
+			text = text ?? string.Empty;
+			object value = _parse(text, ref i);
+			_skipBlanks(text, ref i);
+			return i == text.Length ? value : null;
 		}
 
 		private static void _skipBlanks(string s, ref int i)

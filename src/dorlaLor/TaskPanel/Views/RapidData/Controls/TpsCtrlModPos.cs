@@ -12,9 +12,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 	public class TpsCtrlModPos : TpsCtrlRapidDataDialog
 	{
 		private string _symbolUrl = string.Empty;
-		private TaskInfo _task = null;
-		private ModuleInfo _module = null;
-		private RoutineInfo _routine = null;
 		private CheckBox _chkNoWarning = null;
 
 		public TpsCtrlModPos(string symbolUrl)
@@ -56,13 +53,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		public bool AllowDeactivatedTask { get; set; }
 
 		/// <summary>
-		/// Set the task, module and routine of the instance.
+		/// Set the task, module and routine of the instance. The symbol url already names the instance
+		/// to modify, so nothing more is kept of them.
 		/// </summary>
 		public void ActiveRapidScope(TaskInfo task, ModuleInfo module, RoutineInfo routine)
 		{
-			_task = task;
-			_module = module;
-			_routine = routine;
 		}
 
 		/// <summary>

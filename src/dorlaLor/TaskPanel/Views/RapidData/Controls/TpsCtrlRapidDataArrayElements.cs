@@ -80,7 +80,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					while (index[0] <= dims[0])
 					{
-						ListViewItem item = new ListViewItem(string.Format("{0}{{{1}}}", rdInfo.Name, string.Join(",", Array.ConvertAll(index, i => i.ToString()))));
+						ListViewItem item = new ListViewItem(_elementName(rdInfo.Name, index));
 						item.SubItems.Add(rd.ReadElement(index));
 						item.Tag = new ArrayItem((int[])index.Clone(), rdInfo);
 						_listView.Items.Add(item);

@@ -43,6 +43,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			return label;
 		}
 
+		/// <summary>
+		/// The name of an array element: name{i} or name{i,j}.
+		/// </summary>
+		protected static string _elementName(string name, int[] indexes)
+		{
+			return string.Format("{0}{{{1}}}", name, string.Join(",", Array.ConvertAll(indexes, i => i.ToString())));
+		}
+
 		protected TextBox _addTextBox(int left, int top, int width)
 		{
 			TextBox textBox = new TextBox();

@@ -72,7 +72,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					if (_indexes != null)
 					{
-						name = string.Format("{0}{{{1}}}", rdInfo.Name, string.Join(",", Array.ConvertAll(_indexes, i => i.ToString())));
+						name = _elementName(rdInfo.Name, _indexes);
 						_txtValue.Text = rd.ReadElement(_indexes);
 					}
 					else
