@@ -16,6 +16,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		private TpsLabel _lblFilter = null;
 		private TextBox _txtFilter = null;
 		private DRAVEVIO.Robotics.Tps.Windows.Forms.Button _btnFilter = null;
+		private bool _enableViewTab = false;
 
 		/// <summary>
 		/// Raised when the Filter button is pressed.
@@ -53,7 +54,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// <summary>
 		/// Get or set if the panel offers its view tab.
 		/// </summary>
-		public bool EnableViewTab { get; set; }
+		public bool EnableViewTab
+		{
+			get { return _enableViewTab; }
+			set { _enableViewTab = value; }
+		}
 
 		/// <summary>
 		/// The name filter of the filter text: names that begin with it; all names when it is empty.

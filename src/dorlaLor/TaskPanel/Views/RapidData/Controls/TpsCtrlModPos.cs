@@ -13,6 +13,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 	{
 		private string _symbolUrl = string.Empty;
 		private CheckBox _chkNoWarning = null;
+		private bool _allowDeactivatedTask = false;
 
 		public TpsCtrlModPos(string symbolUrl)
 		{
@@ -50,7 +51,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// <summary>
 		/// Get or set if positions of deactivated tasks may be modified.
 		/// </summary>
-		public bool AllowDeactivatedTask { get; set; }
+		public bool AllowDeactivatedTask
+		{
+			get { return _allowDeactivatedTask; }
+			set { _allowDeactivatedTask = value; }
+		}
 
 		/// <summary>
 		/// Set the task, module and routine of the instance. The symbol url already names the instance

@@ -24,14 +24,24 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// </summary>
 		public class ArrayItem
 		{
+			private int[] _element = null;
+			private RapidDataInfo _rdInfo = null;
+
 			public ArrayItem(int[] element, RapidDataInfo rdInfo)
 			{
-				Element = element;
-				RapidDataInfo = rdInfo;
+				_element = element;
+				_rdInfo = rdInfo;
 			}
 
-			public int[] Element { get; }
-			public RapidDataInfo RapidDataInfo { get; }
+			public int[] Element
+			{
+				get { return _element; }
+			}
+
+			public RapidDataInfo RapidDataInfo
+			{
+				get { return _rdInfo; }
+			}
 		}
 
 		public TpsCtrlRapidDataArrayElements()

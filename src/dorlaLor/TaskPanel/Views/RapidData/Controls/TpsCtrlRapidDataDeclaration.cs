@@ -60,12 +60,20 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// </summary>
 		protected RapidDataInfo _declare(string dataType, string blockUrl, int[] dims, string value, TextPos pos)
 		{
-			using (RapidData rd = dims.Length > 0 ? new RapidArrayData(dataType, blockUrl, dims, pos) : new RapidData(dataType, blockUrl, _txtName.Text, pos))
+			return _declare(_txtName.Text, _storageTypes[_comboStorage.SelectedIndex], _comboScope.SelectedIndex == 1, _comboScope.SelectedIndex == 2, dataType, blockUrl, dims, value, pos);
+		}
+
+		/// <summary>
+		/// Declare an instance as given with the value (the data type's default when null) next to a declaration of the block.
+		/// </summary>
+		protected static RapidDataInfo _declare(string name, SymbolType storageType, bool local, bool taskLocal, string dataType, string blockUrl, int[] dims, string value, TextPos pos)
+		{
+			using (RapidData rd = dims.Length > 0 ? new RapidArrayData(dataType, blockUrl, dims, pos) : new RapidData(dataType, blockUrl, name, pos))
 			{
-				rd.Name = _txtName.Text;
-				rd.SymbolType = _storageTypes[_comboStorage.SelectedIndex];
-				rd.Local = _comboScope.SelectedIndex == 1;
-				rd.Shared = _comboScope.SelectedIndex != 2;
+				rd.Name = name;
+				rd.SymbolType = storageType;
+				rd.Local = local;
+				rd.Shared = !taskLocal;
 				rd.Write(value ?? rd.Read(RapidData.ValueType.Current), RapidData.ValueType.Current);
 				return rd.RapidDataInfo;
 			}

@@ -48,7 +48,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// </summary>
 		protected static string _elementName(string name, int[] indexes)
 		{
-			return string.Format("{0}{{{1}}}", name, string.Join(",", Array.ConvertAll(indexes, i => i.ToString())));
+			string[] texts = new string[indexes.Length];
+			for (int i = 0; i < indexes.Length; i++)
+			{
+				texts[i] = indexes[i].ToString();
+			}
+			return string.Format("{0}{{{1}}}", name, string.Join(",", texts));
 		}
 
 		protected TextBox _addTextBox(int left, int top, int width)

@@ -53,7 +53,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				string value = rd.Read(RapidData.ValueType.Current);
 				rd.Delete();
-				_rdInfo = _declare(_rdInfo.DataType, blockUrl, _rdInfo.Dimensions, value, new TextPos(declPos.Line - 1, 0));
+				try
+				{
+					_rdInfo = _declare(_rdInfo.DataType, blockUrl, _rdInfo.Dimensions, value, new TextPos(declPos.Line - 1, 0));
+				}
+				catch (GeneralException)
+				{
+					// the new declaration is refused: the instance stays as it was
+					_declare(_rdInfo.Name, _rdInfo.Type, _rdInfo.IsLocal, _rdInfo.IsTaskLocal, _rdInfo.DataType, blockUrl, _rdInfo.Dimensions, value, new TextPos(declPos.Line - 1, 0));
+					throw;
+				}
 			}
 			return true;
 		}
