@@ -169,8 +169,8 @@ namespace Tests
 				s.Find<ComboBox>("PrgDataScpListModCbox").SelectedIndex = 1;
 				s.Click("PrgDataScpListBtn");
 				s.Deactivate();
-				s.Write("T_ROB1/MainModule.mod", "");
-				Environment.SetEnvironmentVariable("DCL_CONTROLLER_DIR", s.Folder + "/");
+				System.IO.File.Delete(System.IO.Path.Combine(s.Folder, "T_ROB1/MainModule.mod"));
+				Session.Pump(() => !new DRAVEVIO.Robotics.Dcl.Rapid.Rapid().RobSymbolExist("RAPID/T_ROB1/MainModule"));
 				s.Activate();
 				Assert.Contains("does not exist", s.Messages.Single());
 				s.Answer("OK");

@@ -1,5 +1,6 @@
 // Stand-in for the robot controller (device, Dcl): operating mode, state, user grants and the
-// robot's position, from controller.cfg (key=value) in DCL_CONTROLLER_DIR, watched for changes.
+// robot's position, from controller.cfg (key=value) in DCL_CONTROLLER_DIR, watched for changes
+// as the program's module files are.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -132,6 +133,7 @@ namespace DRAVEVIO.Robotics.Dcl
 			Controller[] live;
 			OperatingModeType mode;
 			StateType state;
+			RapidProgram.Reload();
 			lock (_live)
 			{
 				mode = _mode;

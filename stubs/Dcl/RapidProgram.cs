@@ -1,5 +1,6 @@
 // Stand-in for the robot controller's program memory (device): reads the RAPID modules of the
-// folder DCL_CONTROLLER_DIR (one sub-folder a task) and keeps their data as RAPID literal text.
+// folder DCL_CONTROLLER_DIR (one sub-folder a task) and keeps their data as RAPID literal text;
+// reads them again when a module file is added, changed or removed.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -99,6 +100,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
 		private static RapidNode _root;
 		private static string _folder;
+		private static Dictionary<string, DateTime> _files = new Dictionary<string, DateTime>();
 		internal static readonly object Lock = new object();
 
 		/// <summary>The folder of the program: DCL_CONTROLLER_DIR.</summary>
@@ -124,9 +126,54 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			}
 		}
 
+		/// <summary>
+		/// Reads the program again when a module file was added, changed or removed since it was read,
+		/// and raises ProgramChange of the tasks of those files.
+		/// </summary>
+		internal static void Reload()
+		{
+			string[] tasks;
+			lock (Lock)
+			{
+				if (_root == null || _folder != Folder)
+				{
+					return;
+				}
+				Dictionary<string, DateTime> files = _moduleFiles(_folder), loaded = _files;
+				tasks = files.Keys.Union(loaded.Keys).Where(f => !files.ContainsKey(f) || !loaded.ContainsKey(f) || files[f] != loaded[f])
+					.Select(f => Path.GetFileName(Path.GetDirectoryName(f))).Distinct().ToArray();
+				if (tasks.Length > 0)
+				{
+					_root = _load(_folder);
+				}
+			}
+			foreach (string task in tasks)
+			{
+				Task.RaiseProgramChange(task);
+			}
+		}
+
+		/// <summary>The module files (*.mod, *.sys) of the tasks' folders and the times they were written.</summary>
+		private static Dictionary<string, DateTime> _moduleFiles(string folder)
+		{
+			Dictionary<string, DateTime> files = new Dictionary<string, DateTime>();
+			if (folder != string.Empty && Directory.Exists(folder))
+			{
+				foreach (string file in Directory.GetDirectories(folder).SelectMany(d => Directory.GetFiles(d)))
+				{
+					if (file.EndsWith(".mod", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".sys", StringComparison.OrdinalIgnoreCase))
+					{
+						files[file] = File.GetLastWriteTimeUtc(file);
+					}
+				}
+			}
+			return files;
+		}
+
 		private static RapidNode _load(string folder)
 		{
 			RapidNode root = new RapidNode { Name = "RAPID" };
+			_files = _moduleFiles(folder);
 			foreach (string type in _types.Keys)
 			{
 				_add(root, new RapidNode { Name = type, Kind = _types[type] == null ? SymbolType.Atomic : SymbolType.Record });
@@ -139,7 +186,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				foreach (string dir in Directory.GetDirectories(folder).OrderBy(d => d, StringComparer.Ordinal))
 				{
 					RapidNode task = _add(root, new RapidNode { Name = Path.GetFileName(dir), Kind = SymbolType.Task });
-					foreach (string file in Directory.GetFiles(dir).Where(f => f.EndsWith(".mod", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".sys", StringComparison.OrdinalIgnoreCase)).OrderBy(f => f, StringComparer.Ordinal))
+					foreach (string file in _files.Keys.Where(f => Path.GetDirectoryName(f) == dir).OrderBy(f => f, StringComparer.Ordinal))
 					{
 						_read(task, File.ReadAllLines(file));
 					}
