@@ -1,5 +1,6 @@
 // Stand-in for the pendant's calibration application (host, Tps.Calibration): plain dialogs that
-// name the instance and close with OK / Cancel. The stand-in's one robot belongs to the first task.
+// show the instance's value for the operator to enter the defined one, which OK writes to the
+// instance; no calibration methods. The stand-in's one robot belongs to the first task.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -14,11 +15,16 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 	public class TpsCtrlCalibDialog : GTPUMasterDialog
 	{
 		private readonly Label _label = new Label();
+		private readonly TextBox _value = new TextBox();
+		private RapidDataInfo _info;
 
 		public TpsCtrlCalibDialog()
 		{
 			_label.Bounds = new Rectangle(20, 20, 600, 30);
+			_value.Bounds = new Rectangle(20, 60, 600, 30);
+			_value.Name = "CalibValueTxt";
 			MainPanel.Controls.Add(_label);
+			MainPanel.Controls.Add(_value);
 			_addButton("OK", DialogResult.OK, 400);
 			_addButton("Cancel", DialogResult.Cancel, 520);
 		}
@@ -27,6 +33,8 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 		{
 			Text = GetType().Name;
 			_label.Text = info.DataType + " " + info.Name;
+			_info = info;
+			_value.Text = new RapidData(info).Read(RapidData.ValueType.Current);
 		}
 
 		private void _addButton(string text, DialogResult result, int left)
@@ -36,8 +44,19 @@ namespace DRAVEVIO.Robotics.Tps.Calibration
 			button.Bounds = new Rectangle(left, 300, 100, 30);
 			button.Click += delegate
 			{
-				DialogResult = result;
-				CloseMe();
+				try
+				{
+					if (result == DialogResult.OK)
+					{
+						new RapidData(_info).Write(_value.Text, RapidData.ValueType.Current);
+					}
+					DialogResult = result;
+					CloseMe();
+				}
+				catch (GeneralException ge)
+				{
+					GTPUMessageBox.Show(this, null, ge.Message, Text, MessageBoxIcon.Error, MessageBoxButtons.OK);
+				}
 			};
 			MainPanel.Controls.Add(button);
 		}

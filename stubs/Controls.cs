@@ -112,7 +112,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			_scopeTimer.Tick += delegate
 			{
 				int top = View != WinForms.View.Details || TopItem == null ? -1 : TopItem.Index;
-				if (top != _top)
+				if (top >= 0 && top != _top)
 				{
 					_top = top;
 					ScopeChange?.Invoke(this, EventArgs.Empty);

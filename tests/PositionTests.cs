@@ -15,17 +15,20 @@ namespace Tests
 		private const string Here = "[[600,50,400],[0,0,1,0],[0,0,0,0],[9E9,9E9,9E9,9E9,9E9,9E9]]";
 
 		[Fact]
-		public void DefineOpensTheCalibrationOfTheTool()
+		public void DefineEndsInTheDefinedTool()
 		{
 			using (Session s = new Session())
 			{
+				const string Defined = "[TRUE,[[0,0,120],[1,0,0,0]],[1,[0,0,50],[1,0,0,0],0,0,0]]";
 				s.Tap(Types, "tooldata");
 				s.Tap(Instances, "gripper", 1);
 				s.Command(Bar, "Edit", "Define");
 				Assert.NotNull(s.Dialog<TpsCtrlToolCalib>());
+				s.Find<TextBox>("CalibValueTxt").Text = Defined;
 				s.Click("OK");
 				Assert.Null(s.Dialog<TpsCtrlToolCalib>());
 				Assert.Equal(new[] { "gripper" }, s.Column(Instances, 0));
+				Assert.Equal(Defined, s.Column(Instances, 1)[0]);
 			}
 		}
 
