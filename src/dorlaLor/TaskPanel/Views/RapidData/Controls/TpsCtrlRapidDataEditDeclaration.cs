@@ -52,15 +52,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			using (RapidData rd = new RapidData(_rdInfo))
 			{
 				string value = rd.Read(RapidData.ValueType.Current);
+				TextPos pos = new TextPos(declPos.Line - 1, 0);
 				rd.Delete();
 				try
 				{
-					_rdInfo = _declare(_rdInfo.DataType, blockUrl, _rdInfo.Dimensions, value, new TextPos(declPos.Line - 1, 0));
+					_rdInfo = _declare(_rdInfo.DataType, blockUrl, _rdInfo.Dimensions, value, pos);
 				}
 				catch (GeneralException)
 				{
 					// the new declaration is refused: the instance stays as it was
-					_declare(_rdInfo.Name, _rdInfo.Type, _rdInfo.IsLocal, _rdInfo.IsTaskLocal, _rdInfo.DataType, blockUrl, _rdInfo.Dimensions, value, new TextPos(declPos.Line - 1, 0));
+					_declare(_rdInfo.Name, _rdInfo.Type, _rdInfo.IsLocal, _rdInfo.IsTaskLocal, _rdInfo.DataType, blockUrl, _rdInfo.Dimensions, value, pos);
 					throw;
 				}
 			}
