@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime;
 using DRAVEVIO.Robotics.Tps.Controls;
 using Xunit;
 
@@ -58,6 +60,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LeavingAutoHoldsForInstancesShownLater()
+		{
+			using (Session s = new Session("T_ROB1/MainModule.mod", Session.Main, "controller.cfg", "OperatingMode=Auto"))
+			{
+				s.Write("controller.cfg", "OperatingMode=ManualFullSpeed");
+				Session.Pump(() => false);
+				s.Tap(Types, "num");
+				s.Tap(Instances, "counter", 1);
+				s.Command(Bar, "Edit", "Change Value");
+				Assert.Equal(new[] { "The controller is in manual full speed mode. The data cannot be changed." }, s.Messages);
+			}
+		}
+
+		[Fact]
 		public void ManualFullSpeedRefusesChangingAValue()
 		{
 			using (Session s = Start("OperatingMode=ManualFullSpeed"))
@@ -96,8 +112,13 @@ namespace Tests
 					File.WriteAllText(file, basic);
 					Session.Pump(() => s.MenuItem(Bar).MenuItems[1].Text != "");
 					Assert.Equal("New...", s.MenuItem(Bar).MenuItems[1].Text);
+					typeof(TafReflector).GetMethod("Publish", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "XML_FILE_CHANGED" });
 					s.Command(Bar, "New...");
 					Assert.Equal(new[] { Denied }, s.Messages);
+					s.Answer("OK");
+					s.Command(Bar, "Edit", "Delete");
+					Assert.Equal(new[] { Denied }, s.Messages);
+					Assert.Null(s.Dialog<TpsCtrlRapidDataDelete>());
 				}
 			}
 			finally

@@ -84,6 +84,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					_scopeInfo=value;
 					if(_curMenuIndex==1)
 					{
+						_allDataTypes=null;
 						pr_fillListview(pr_getDataTypeList(_curMenuIndex));
 					}
 					else

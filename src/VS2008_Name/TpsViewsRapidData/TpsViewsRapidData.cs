@@ -393,9 +393,15 @@ namespace DRAVEVIO.Robotics.Tps.Views
 		{
 			try
 			{
+                _internalState = InternalState.Normal;
+                if (_dclController.OperatingMode == Controller.OperatingModeType.ManualFullSpeed)
+                {
+                    _internalState = InternalState.ManualFullSpeed;
+                }
                 if (_ctrlRdInstances != null)
                 {
-                    _ctrlRdInstances.State = TpsCtrlRapidDataInstances.InternalState.Normal;
+                    _ctrlRdInstances.State = _internalState == InternalState.ManualFullSpeed ?
+                        TpsCtrlRapidDataInstances.InternalState.ManualFullSpeed : TpsCtrlRapidDataInstances.InternalState.Normal;
                 }
                 this.Refresh();
             }
@@ -490,6 +496,7 @@ namespace DRAVEVIO.Robotics.Tps.Views
 					_ctrlRdInstances.ShowMe(_ctrlRdTypes.SelectedDataType.Name, _ctrlScopePanel.Scope, this);
 				}
 				_activeControl = _ctrlRdInstances;
+				((TpsCtrlRapidDataDelete)sender).Dispose();
 			}
 			catch (Exception ex)
 			{
@@ -638,7 +645,7 @@ namespace DRAVEVIO.Robotics.Tps.Views
                     {
                         using (Rapid rapidSymbols = new Rapid())
                         {
-                            string symUrl = sourceData.RapidDataInfo.Url.Replace("/" + sourceData.Name, "/" + aPad.SelectedText);
+                            string symUrl = sourceData.RapidDataInfo.Url.Substring(0, sourceData.RapidDataInfo.Url.LastIndexOf('/') + 1) + aPad.SelectedText;
                             if (rapidSymbols.RobSymbolExist(symUrl))
                             {
                                 GTPUMessageBox.Show(this, null, String.Format(_tpsRM.GetString("VIEWRDA_TXT_INSTEXIST"), aPad.SelectedText),
@@ -774,6 +781,11 @@ namespace DRAVEVIO.Robotics.Tps.Views
                     _ctrlRdInstances.ShowMe(newRapidData.Name, _ctrlRdTypes.SelectedDataType.Name, _ctrlScopePanel.Scope, this);
                 }
                 _activeControl = _ctrlRdInstances;                    
+                ((TpsCtrlRapidDataWrite)sender).Dispose();
+                sourceData.Dispose();
+                sourceData = null;
+                newRapidData.Dispose();
+                newRapidData = null;
             }
             catch (Exception ex)
             {

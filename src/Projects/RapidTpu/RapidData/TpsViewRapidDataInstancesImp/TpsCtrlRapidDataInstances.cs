@@ -2029,6 +2029,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     MenuItem editSeparator = new MenuItem("-");
 
                     _cmdBar.Menu.MenuItems[1].Text = _tpsRM.GetString("VIEWRDA_TXT_CMDADD");
+                    _cmdBar.Menu.MenuItems[1].Click -= uas_click;
                     _cmdBar.Menu.MenuItems[1].Click += uas_click;
                     _cmdBar.Menu.MenuItems[2].MenuItems.Clear();
                     _cmdBar.Menu.MenuItems[2].Text = _tpsRM.GetString("VIEWRDA_TXT_DATATITLE");
@@ -2038,23 +2039,20 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         _miChangeVal.Click -= uas_click;
                         _miChangeVal.Click += uas_click;
-                        _miDelete.Click -= uas_click;
-                        _miDelete.Click += uas_click;
-                        _miChangeDecl.Click -= uas_click;
-                        _miChangeDecl.Click += uas_click;
-                        _miCopy.Click -= uas_click;
-                        _miCopy.Click += uas_click;
-                        _miDefine.Click -= uas_click;
-                        _miDefine.Click += uas_click;
                     }
                     else if (_grantMOD != null)
                     {
+                        _miChangeVal.Click -= new EventHandler(_onEditValueClick);
                         _miChangeVal.Click += new EventHandler(_onEditValueClick);
-                        _miDelete.Click += new EventHandler(_onDeleteClick);
-                        _miChangeDecl.Click += new EventHandler(_onChangeClick);
-                        _miCopy.Click += new EventHandler(_onDublicateClick);
-                        _miDefine.Click += new EventHandler(_onDefineClick);
                     }
+                    _miDelete.Click -= uas_click;
+                    _miDelete.Click += uas_click;
+                    _miChangeDecl.Click -= uas_click;
+                    _miChangeDecl.Click += uas_click;
+                    _miCopy.Click -= uas_click;
+                    _miCopy.Click += uas_click;
+                    _miDefine.Click -= uas_click;
+                    _miDefine.Click += uas_click;
                     _cmdBar.Menu.MenuItems[2].MenuItems.Add(this._miChangeVal);
                     _cmdBar.Menu.MenuItems[2].MenuItems.Add(this._miCopy);
                     _cmdBar.Menu.MenuItems[2].MenuItems.Add(editSeparator);

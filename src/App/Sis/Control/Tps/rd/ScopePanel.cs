@@ -108,7 +108,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				try
 				{
-					if(_curScope.Url!=value.Url)
+					if(_curScope==null || _curScope.Url!=value.Url)
 					{
 						_curScope = value;
 						this._scopeLabel.Text = AdjustUrl4GuiDisplay(_curScope.Url);

@@ -706,7 +706,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
                 }
 
-                _positionControls(new PaintEventArgs(this.CreateGraphics(), this.ClientRectangle));
+                using (Graphics g = this.CreateGraphics())
+                {
+                    _positionControls(new PaintEventArgs(g, this.ClientRectangle));
+                }
                 _fillCombos();
                 _updateRadios();
                 _setActiveScopeAsSelectedIndex();
