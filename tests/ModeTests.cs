@@ -15,6 +15,7 @@ namespace Tests
 	{
 		private const string Types = "PrgDataDataTypesLV", Instances = "PrgDataDataInsLV", Bar = "PrgDataDataInsCmdBar";
 		private const string AutoText = "The controller is in automatic mode. The data cannot be changed.";
+		private const string FullSpeedText = "The controller is in manual full speed mode. The data cannot be changed.";
 		private const string Denied = "You do not have the rights for this action.";
 
 		private static Session Start(string cfg)
@@ -69,7 +70,7 @@ namespace Tests
 				s.Tap(Types, "num");
 				s.Tap(Instances, "counter", 1);
 				s.Command(Bar, "Edit", "Change Value");
-				Assert.Equal(new[] { "The controller is in manual full speed mode. The data cannot be changed." }, s.Messages);
+				Assert.Equal(new[] { FullSpeedText }, s.Messages);
 			}
 		}
 
@@ -79,7 +80,7 @@ namespace Tests
 			using (Session s = Start("OperatingMode=ManualFullSpeed"))
 			{
 				s.Command(Bar, "Edit", "Change Value");
-				Assert.Equal(new[] { "The controller is in manual full speed mode. The data cannot be changed." }, s.Messages);
+				Assert.Equal(new[] { FullSpeedText }, s.Messages);
 				Assert.Null(s.Dialog<TpsCtrlRapidDataEditValue>());
 			}
 		}
