@@ -806,10 +806,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         public bool TypeExistsInScope(ScopeInfo scopeInfo)
         {
             bool result = false;      // we don't know
-            string _tmp = string.Empty;
+            string urlToDataType = string.Empty;
             try
             {
-                result = TypeExistsInScope(scopeInfo, out _tmp);
+                result = TypeExistsInScope(scopeInfo, out urlToDataType);
             }
             catch (GeneralException gex)
             {
@@ -1114,32 +1114,32 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 sp.Output = SymbolSearchOutput.Nothing;
                 sp.Types = SymbolType.Variable | SymbolType.Persistent | SymbolType.Constant;
 
-                string _url = scopeUrl;
-                if (_url.IndexOf(DclBase.ControllerUrl) != -1)
+                string url = scopeUrl;
+                if (url.IndexOf(DclBase.ControllerUrl) != -1)
                 {
-                    int ind = _url.IndexOf("RAPID");
+                    int ind = url.IndexOf("RAPID");
                     if (ind != -1)
                     {
-                        _url = scopeUrl.Substring(ind);
+                        url = scopeUrl.Substring(ind);
                     }
                 }
 
-                string[] components = _url.Split('/');
-                SymbolSearchBlockType _blockType = SymbolSearchBlockType.BlockOutside | SymbolSearchBlockType.BlockInBlock;
+                string[] components = url.Split('/');
+                SymbolSearchBlockType blockType = SymbolSearchBlockType.BlockOutside | SymbolSearchBlockType.BlockInBlock;
 
                 if (components.Length < 2)
                 {
-                    _blockType = SymbolSearchBlockType.BlockOutside;
+                    blockType = SymbolSearchBlockType.BlockOutside;
                 }
                 else if (components.Length > 3)
                 {
-                    _blockType = _blockType | SymbolSearchBlockType.BlockTrap;
+                    blockType = blockType | SymbolSearchBlockType.BlockTrap;
                 }
 
                 using (Rapid rapid = new Rapid())
                 {
                     items = rapid.SearchSymbolsNOfItems(sp,
-                        dataTypeUrl, scopeUrl, string.Empty, _blockType);
+                        dataTypeUrl, scopeUrl, string.Empty, blockType);
                 }
             }
             catch (GeneralException gex)

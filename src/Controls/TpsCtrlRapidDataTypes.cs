@@ -85,12 +85,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					if(_curMenuIndex==1)
 					{
 						_allDataTypes=null;
-						pr_fillListview(pr_getDataTypeList(_curMenuIndex));
+						_fillListview(_getDataTypeList(_curMenuIndex));
 					}
 					else
 					{
 						if(_allDataTypes!=null)_allDataTypes=null;
-						pr_fillListview(pr_getDataTypeList(_curMenuIndex));
+						_fillListview(_getDataTypeList(_curMenuIndex));
 					}
 				}
 				catch(GeneralException ge)
@@ -171,8 +171,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				if(update)
 				{	
-					this.pr_positionControls();
-					this.pr_fillListview(this.pr_getDataTypeList(_curMenuIndex));
+					this._positionControls();
+					this._fillListview(this._getDataTypeList(_curMenuIndex));
 				}				
 			}
 			catch(GeneralException ge)
@@ -186,7 +186,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		}
 		#region Private methods
 
-		private void pr_OnListViewItemClick(object sender, EventArgs e)
+		private void _OnListViewItemClick(object sender, EventArgs e)
 		{
 			try
 			{
@@ -207,7 +207,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				ExceptionHelp.HandleException(this,"_OnListViewItemClick",exc);
 			}
 		}
-		private void pr_OnShowDataClick(object sender, EventArgs e)
+		private void _OnShowDataClick(object sender, EventArgs e)
 		{
 			try
 			{
@@ -222,7 +222,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 		}
 		// handler for mitemall and mitemused
-		private void pr_OnMenuItemPressed(object sender, EventArgs ce)
+		private void _OnMenuItemPressed(object sender, EventArgs ce)
 		{
 			try
 			{
@@ -240,7 +240,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						break;
 				}
 
-				pr_fillListview(pr_getDataTypeList(_curMenuIndex));
+				_fillListview(_getDataTypeList(_curMenuIndex));
 				_msg=((DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem)sender).Text;
 				if(ViewAllOrUsedChanged!=null)ViewAllOrUsedChanged(this,new EventArgs());
 				this.SelectedDataType=null;
@@ -250,7 +250,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				ExceptionHelp.HandleException(this,"_OnMenuItemPressed",e);
 			}
 		}
-		private SymbolInfo[] pr_getDataTypeList(int menuIndex)
+		private SymbolInfo[] _getDataTypeList(int menuIndex)
 		{
 			SymbolInfo[] ret=null;
 			try
@@ -283,7 +283,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 			return ret;
 		}
-		private void pr_fillListview(SymbolInfo[] dataTypes)
+		private void _fillListview(SymbolInfo[] dataTypes)
 		{
 			try
 			{
@@ -309,7 +309,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				ExceptionHelp.GenerateException(this, "_fillListview", e);
 			}		
 		}
-		private void pr_positionControls()
+		private void _positionControls()
 		{
 			try
 			{
@@ -356,7 +356,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_cmdBar.Menu).MenuItems.Add(mi);								
 				mi = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem(string.Empty);
 				mi.Text=_tpsRM.GetString("VIEWRDA_TXT_CMDSHOWDATA");
-				mi.Click+=new EventHandler(pr_OnShowDataClick);
+				mi.Click+=new EventHandler(_OnShowDataClick);
 				mi.Enabled=false;
 				((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_cmdBar.Menu).MenuItems.Add(mi);
 				
@@ -365,12 +365,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				mi.Text=_tpsRM.GetString("VIEWRDA_TXT_CMDVIEW");		
 				
 				_mitemAll = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem(_tpsRM.GetString("VIEWRDA_TXT_ALLDATATYPES"));
-				_mitemAll.Click+=new EventHandler(this.pr_OnMenuItemPressed);
+				_mitemAll.Click+=new EventHandler(this._OnMenuItemPressed);
 				mi.MenuItems.Add(_mitemAll);
 				
 				_mitemUsed = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem(_tpsRM.GetString("VIEWRDA_TXT_USEDDATATYPES"));
 				_mitemUsed.Checked=true;
-				_mitemUsed.Click+=new EventHandler(this.pr_OnMenuItemPressed);
+				_mitemUsed.Click+=new EventHandler(this._OnMenuItemPressed);
 				mi.MenuItems.Add(_mitemUsed);
 
 				// main menu
@@ -393,7 +393,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_listView.Columns.Add(string.Empty, _listView.Width, HorizontalAlignment.Left);
 				_listView.Columns.Add(string.Empty, _listView.Width, HorizontalAlignment.Left);
 
-				_listView.ItemActivate+=new EventHandler(pr_OnListViewItemClick);
+				_listView.ItemActivate+=new EventHandler(_OnListViewItemClick);
 				
 				this.Controls.Add(_listView);
 			}

@@ -250,9 +250,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 _comboModules.Items.Clear();
 
                 ScopeInfo scopeInfo = (ScopeInfo)_comboTasks.SelectedItem;
-                ArrayList tasks = _scopeBrowser.GetModules(scopeInfo);
-                tasks.Sort();
-                foreach (ScopeInfo item in tasks)
+                ArrayList modules = _scopeBrowser.GetModules(scopeInfo);
+                modules.Sort();
+                foreach (ScopeInfo item in modules)
                 {
                     _comboModules.Items.Add(item);
                 }
@@ -278,9 +278,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 _comboRoutines.Items.Clear();
                 ScopeInfo scopeInfo = (ScopeInfo)_comboModules.SelectedItem;
-                ArrayList tasks = _scopeBrowser.GetRoutines(scopeInfo);
-                tasks.Sort();
-                foreach (ScopeInfo item in tasks)
+                ArrayList routines = _scopeBrowser.GetRoutines(scopeInfo);
+                routines.Sort();
+                foreach (ScopeInfo item in routines)
                 {
                     _comboRoutines.Items.Add(item);
                 }
