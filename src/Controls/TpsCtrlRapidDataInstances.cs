@@ -438,13 +438,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // disable the add button if in RAPID context
                 if (_curScope.Url.EndsWith("/RAPID"))
                 {
-                    MenuItem addMenuItem = (MenuItem)_cmdBar.Menu.MenuItems[1];
+                    MenuItem addMenuItem = _cmdBar.Menu.MenuItems[1];
                     addMenuItem.Enabled = false;
                 }
                 else
                 {
                     // else ensure it's enabled
-                    MenuItem addMenuItem = (MenuItem)_cmdBar.Menu.MenuItems[1];
+                    MenuItem addMenuItem = _cmdBar.Menu.MenuItems[1];
                     addMenuItem.Enabled = true;
                 }
                 _cmdBar.Invalidate();
@@ -910,9 +910,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     if (_procAdapHlp.ContainsType(_dataType))
                     {
-                        string newVal = string.Empty;
-                        newVal = _procAdaptBase.FilterValueString((RapidDataInfo)_listView.SelectedItem.Tag);
-                        _listView.SelectedItem.SubItems[1].Text = newVal;
+                        _listView.SelectedItem.SubItems[1].Text = _procAdaptBase.FilterValueString((RapidDataInfo)_listView.SelectedItem.Tag);
                     }
                     else
                     {
@@ -991,7 +989,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         _listView.SelectedIndex = item.Index;
 
                         // enable the edit menu
-                        ((MenuItem)_cmdBar.Menu.MenuItems[2]).Enabled = true;
+                        _cmdBar.Menu.MenuItems[EDITMENUPOSITION].Enabled = true;
                         _cmdBar.Invalidate();
 
                         // remember for the edit value button, to show
@@ -1038,7 +1036,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 _positionControls();
 
                 _filterPnl.FilterString = string.Empty;
-                ((MenuItem)_cmdBar.Menu.MenuItems[0]).Pressed = false;
+                _cmdBar.Menu.MenuItems[0].Pressed = false;
                 _filterPnl.SendToBack();
                 _filterPnl.Hide();
 
@@ -1169,7 +1167,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 // this assures that the "show filter panel" (default)
                 // will be hidden when the tpu exits
-                ((MenuItem)_cmdBar.Menu.MenuItems[0]).Pressed = true;
+                _cmdBar.Menu.MenuItems[0].Pressed = true;
                 _filterPnl.Show();
                 _filterPnl.BringToFront();
             }
@@ -1365,7 +1363,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             finally
             {
-                ((MenuItem)_cmdBar.Menu.MenuItems[2]).Enabled = false;
+                _cmdBar.Menu.MenuItems[EDITMENUPOSITION].Enabled = false;
             }
         }
 
@@ -1470,7 +1468,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 else
                 {
                     // enable the edit menu
-                    ((MenuItem)_cmdBar.Menu.MenuItems[2]).Enabled = true;
+                    _cmdBar.Menu.MenuItems[EDITMENUPOSITION].Enabled = true;
                     _cmdBar.Invalidate();
 
                     _lastClickedItem = lItem.Text;
@@ -2020,8 +2018,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     _cmdBar.Menu.MenuItems[1].Text = string.Empty;
                     _cmdBar.Menu.MenuItems[1].Click -= uas_click;
-                    _cmdBar.Menu.MenuItems[2].Text = string.Empty;
-                    _cmdBar.Menu.MenuItems[2].MenuItems.Clear();
+                    _cmdBar.Menu.MenuItems[EDITMENUPOSITION].Text = string.Empty;
+                    _cmdBar.Menu.MenuItems[EDITMENUPOSITION].MenuItems.Clear();
                 }
                 if (_grantRAPIDEDIT == null &&
                         UASViewLevelTypes.Basic.ToString().Equals(_uasViewLevel))
@@ -2031,10 +2029,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _cmdBar.Menu.MenuItems[1].Text = _tpsRM.GetString("VIEWRDA_TXT_CMDADD");
                     _cmdBar.Menu.MenuItems[1].Click -= uas_click;
                     _cmdBar.Menu.MenuItems[1].Click += uas_click;
-                    _cmdBar.Menu.MenuItems[2].MenuItems.Clear();
-                    _cmdBar.Menu.MenuItems[2].Text = _tpsRM.GetString("VIEWRDA_TXT_DATATITLE");
-                    _cmdBar.Menu.MenuItems[2].MenuItems.Add(this._miDelete);
-                    _cmdBar.Menu.MenuItems[2].MenuItems.Add(this._miChangeDecl);
+                    _cmdBar.Menu.MenuItems[EDITMENUPOSITION].MenuItems.Clear();
+                    _cmdBar.Menu.MenuItems[EDITMENUPOSITION].Text = _tpsRM.GetString("VIEWRDA_TXT_DATATITLE");
+                    _cmdBar.Menu.MenuItems[EDITMENUPOSITION].MenuItems.Add(this._miDelete);
+                    _cmdBar.Menu.MenuItems[EDITMENUPOSITION].MenuItems.Add(this._miChangeDecl);
                     if (_grantMOD == null)
                     {
                         _miChangeVal.Click -= uas_click;
@@ -2053,10 +2051,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _miCopy.Click += uas_click;
                     _miDefine.Click -= uas_click;
                     _miDefine.Click += uas_click;
-                    _cmdBar.Menu.MenuItems[2].MenuItems.Add(this._miChangeVal);
-                    _cmdBar.Menu.MenuItems[2].MenuItems.Add(this._miCopy);
-                    _cmdBar.Menu.MenuItems[2].MenuItems.Add(editSeparator);
-                    _cmdBar.Menu.MenuItems[2].MenuItems.Add(this._miDefine);
+                    _cmdBar.Menu.MenuItems[EDITMENUPOSITION].MenuItems.Add(this._miChangeVal);
+                    _cmdBar.Menu.MenuItems[EDITMENUPOSITION].MenuItems.Add(this._miCopy);
+                    _cmdBar.Menu.MenuItems[EDITMENUPOSITION].MenuItems.Add(editSeparator);
+                    _cmdBar.Menu.MenuItems[EDITMENUPOSITION].MenuItems.Add(this._miDefine);
                 }
             }
             catch (Exception ex)

@@ -197,7 +197,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				}
 				else
 				{
-					((DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem)((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_cmdBar.Menu).MenuItems[3]).Enabled=true;
+					_cmdBar.Menu.MenuItems[3].Enabled=true;
 					_cmdBar.Invalidate();
 					this._lastClickedItem=((DRAVEVIO.Robotics.Tps.Windows.Forms.ListView)sender).SelectedItem.Text;
 				}
@@ -261,7 +261,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					{
 						if(_allDataTypes==null)
 						{
-							_allDataTypes=_rdBrowser.GetDataTypes(((ScopeInfo)_scopeInfo).Url);
+							_allDataTypes=_rdBrowser.GetDataTypes(_scopeInfo.Url);
 						}
 						ret=_allDataTypes;
 					}
@@ -289,7 +289,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				_listView.Items.Clear();
 				this._lastClickedItem=string.Empty;
-				((DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem)((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_cmdBar.Menu).MenuItems[3]).Enabled=false;
+				_cmdBar.Menu.MenuItems[3].Enabled=false;
 				_cmdBar.Invalidate();
 				_listView.SuspendLayout();
 				if(dataTypes!=null)
@@ -318,8 +318,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_cmdBar.Size=new System.Drawing.Size(this.Width,43);
 				_cmdBar.Location=new System.Drawing.Point(0,this.Height-_cmdBar.Height-2);
 
-				temp=_cmdBar.Width/((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_cmdBar.Menu).MenuItems.Count;
-				foreach(DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem mi in ((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_cmdBar.Menu).MenuItems)
+				temp=_cmdBar.Width/_cmdBar.Menu.MenuItems.Count;
+				foreach(DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem mi in _cmdBar.Menu.MenuItems)
 				{
 					mi.Width=temp;
 				}	
@@ -349,16 +349,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				_cmdBar.Menu=new DRAVEVIO.Robotics.Tps.Windows.Forms.MainMenu();
 
                 DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem mi = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem(string.Empty);
-				((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_cmdBar.Menu).MenuItems.Add(mi);
+				_cmdBar.Menu.MenuItems.Add(mi);
 				mi = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem(string.Empty);
-				((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_cmdBar.Menu).MenuItems.Add(mi);
+				_cmdBar.Menu.MenuItems.Add(mi);
 				mi = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem(string.Empty);
-				((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_cmdBar.Menu).MenuItems.Add(mi);								
+				_cmdBar.Menu.MenuItems.Add(mi);								
 				mi = new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem(string.Empty);
 				mi.Text=_tpsRM.GetString("VIEWRDA_TXT_CMDSHOWDATA");
 				mi.Click+=new EventHandler(_OnShowDataClick);
 				mi.Enabled=false;
-				((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_cmdBar.Menu).MenuItems.Add(mi);
+				_cmdBar.Menu.MenuItems.Add(mi);
 				
 				// create submenu
 				mi=new DRAVEVIO.Robotics.Tps.Windows.Forms.MenuItem(string.Empty);
@@ -375,7 +375,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 				// main menu
 				_msg=_mitemUsed.Text;
-				((DRAVEVIO.Robotics.Tps.Windows.Forms.Menu)_cmdBar.Menu).MenuItems.Add(mi);
+				_cmdBar.Menu.MenuItems.Add(mi);
 
 				this.Controls.Add(_cmdBar);
 

@@ -68,7 +68,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 _sizeAndPosition();
                 InitializeComponent();
-                _createAndAddControls(); ;
+                _createAndAddControls();
                 _scopePanel.Parent.Controls.Add(this);
 
                 ABBinit();
@@ -457,31 +457,31 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 _rdSystem.Font = TpsFont.Font12b;
                 _rdSystem.Text = _tpsRM.GetString("VIEWRDA_TXT_BUILTINONLY");
-                _rdSystem.Width = System.Convert.ToInt32(this.Width);
+                _rdSystem.Width = this.Width;
                 _rdSystem.Click += new EventHandler(this._OnRadioClick);
                 _rdSystem.CheckedChanged += new EventHandler(this._onRadioCheckedChanged);
 
                 _rdExecution.Font = TpsFont.Font12b;
                 _rdExecution.Text = _tpsRM.GetString("VIEWRDA_TXT_CURRENTEXESCOPE");
-                _rdExecution.Width = System.Convert.ToInt32(this.Width);
+                _rdExecution.Width = this.Width;
                 _rdExecution.Click += new EventHandler(this._OnRadioClick);
                 _rdExecution.CheckedChanged += new EventHandler(this._onRadioCheckedChanged);
 
                 _rdTasks.Font = TpsFont.Font12b;
                 _rdTasks.Text = _tpsRM.GetString("VIEWRDA_TXT_PRG");
-                _rdTasks.Width = System.Convert.ToInt32(this.Width / 3);
+                _rdTasks.Width = this.Width / 3;
                 _rdTasks.Click += new EventHandler(this._OnRadioClick);
                 _rdTasks.CheckedChanged += new EventHandler(this._onRadioCheckedChanged);
 
                 _rdModules.Font = TpsFont.Font12b;
                 _rdModules.Text = _tpsRM.GetString("VIEWRDA_TXT_MOD");
-                _rdModules.Width = System.Convert.ToInt32(this.Width / 3);
+                _rdModules.Width = this.Width / 3;
                 _rdModules.Click += new EventHandler(this._OnRadioClick);
                 _rdModules.CheckedChanged += new EventHandler(this._onRadioCheckedChanged);
 
                 _rdRoutines.Font = TpsFont.Font12b;
                 _rdRoutines.Text = _tpsRM.GetString("VIEWRDA_TXT_ROUT");
-                _rdRoutines.Width = System.Convert.ToInt32(this.Width / 3);
+                _rdRoutines.Width = this.Width / 3;
                 _rdRoutines.Click += new EventHandler(this._OnRadioClick);
                 _rdRoutines.CheckedChanged += new EventHandler(this._onRadioCheckedChanged);
 

@@ -328,7 +328,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						Dcl.Rapid.ProgramPointer pp = dclTask.ProgramPointer;
 						if(pp != null)
 						{
-							returnUrl = ((DRAVEVIO.Robotics.Dcl.Rapid.SymbolInfo)pp.Routine).SymbolUrl;
+							returnUrl = pp.Routine.SymbolUrl;
 						}
 					}
 				}

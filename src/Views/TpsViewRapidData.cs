@@ -612,7 +612,6 @@ namespace DRAVEVIO.Robotics.Tps.Views
 		{
 			try
 			{
-				RapidDataInfo info = _ctrlRdInstances.SelectedRapidDataIntance;
 				if (_ctrlRdEditDeclaration == null)
 				{
 					_ctrlRdEditDeclaration = new TpsCtrlRapidDataEditDeclaration();
@@ -929,8 +928,7 @@ namespace DRAVEVIO.Robotics.Tps.Views
 		{
 			try
 			{
-                string lAllOrUsed = _ctrlRdTypes.Message;
-				this.Text = $"{_tpsRM.GetString("VIEWRDA_TXT_TITLE")} - {lAllOrUsed}";
+				this.Text = $"{_tpsRM.GetString("VIEWRDA_TXT_TITLE")} - {_ctrlRdTypes.Message}";
 				_descLabel.Text = _tpsRM.GetString("VIEWRDA_TXT_MSGSELDATATYPE");
 				_lbActFilter.Text = string.Empty;
 				_ctrlRdTypes.ShowMe(this, _bUpdate);
@@ -1300,9 +1298,7 @@ namespace DRAVEVIO.Robotics.Tps.Views
         {
             try
             {
-                string lAllOrUsed = _ctrlRdTypes.Message;
-
-                this.Text = $"{_tpsRM.GetString("VIEWRDA_TXT_TITLE")} - {lAllOrUsed}";
+                this.Text = $"{_tpsRM.GetString("VIEWRDA_TXT_TITLE")} - {_ctrlRdTypes.Message}";
             }
             catch (Exception ex)
             { 
@@ -1448,8 +1444,7 @@ namespace DRAVEVIO.Robotics.Tps.Views
 				MainPanel.Controls.Add(_descLabel);
 
                 _ctrlRdTypes.ViewAllOrUsedChanged += new EventHandler(_ctrlRdTypes_ViewAllOrUsedChanged);
-                string lAllOrUsed = _ctrlRdTypes.Message;
-				this.Text = $"{_tpsRM.GetString("VIEWRDA_TXT_TITLE")} - {lAllOrUsed}"; 
+				this.Text = $"{_tpsRM.GetString("VIEWRDA_TXT_TITLE")} - {_ctrlRdTypes.Message}";
 
                 Icon = _tpsRM.GetImage("tpu-rapidData16.png");
                 
