@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Jobs 1-5 and 15: open, all / used types, scope, instances, filter, activation.
+	/// Open, all / used types, scope, instances, filter, activation.
 	/// </summary>
 	public class BrowseTests
 	{

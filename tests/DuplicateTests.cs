@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Job 10: duplicate an instance under a new name.
+	/// Duplicate an instance under a new name.
 	/// </summary>
 	public class DuplicateTests
 	{

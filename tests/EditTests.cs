@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Job 6: change a value, and an array element.
+	/// Change a value, and an array element.
 	/// </summary>
 	public class EditTests
 	{

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Jobs 13, 14: operating mode, controller state and user authorization.
+	/// Operating mode, controller state and user authorization.
 	/// </summary>
 	public class ModeTests
 	{

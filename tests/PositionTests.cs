@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Jobs 11, 12: define a tool or work object, modify position.
+	/// Define a tool or work object, modify position.
 	/// </summary>
 	public class PositionTests
 	{
