@@ -82,16 +82,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				try
 				{
 					_scopeInfo=value;
-					if(_curMenuIndex==1)
-					{
-						_allDataTypes=null;
-						_fillListview(_getDataTypeList(_curMenuIndex));
-					}
-					else
-					{
-						if(_allDataTypes!=null)_allDataTypes=null;
-						_fillListview(_getDataTypeList(_curMenuIndex));
-					}
+					_allDataTypes=null;
+					_fillListview(_getDataTypeList(_curMenuIndex));
 				}
 				catch(GeneralException ge)
 				{
